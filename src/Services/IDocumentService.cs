@@ -1,6 +1,4 @@
 using Application.DTO;
-using Domain.Constants;
-using JalriVia.PlataformaIDI.Domain.Core.Models;
 using Microsoft.Extensions.Configuration;
 using System.Threading.Tasks;
 

@@ -1,6 +1,3 @@
-using Domain.Constants;
-using JalriVia.PlataformaIDI.Application.DTO;
-using JalriVia.PlataformaIDI.Domain.Core.Models;
 using Microsoft.Extensions.Configuration;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using Client.Auth;
-using Domain.Constants;
 using System.Net.Http;
 using Client.Helpers;
 using System.Net.Http.Json;

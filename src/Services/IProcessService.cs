@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Application.DTO;
-using Domain.Constants;
-using JalriVia.PlataformaIDI.Domain.Core.Models;
 using JalriVia.PlataformaIDI.Domain.Constants;
 
 namespace Client.Services

@@ -25,6 +25,7 @@ namespace Client.Pages.Main
     /// </summary>
     [Authorize]
     [Route("/main/{id:guid}")]
+    [Route("/index/{id:guid}")]
     public class Main : ComponentBase
     {
         /// <summary>

@@ -1,0 +1,8 @@
+namespace Application.DTO
+{
+    public class AccesoResponse
+    {
+        public bool Concedido { get; set; }
+        public string Descripcion { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Application.DTO
+{
+    public class DocumentosDTO
+    {
+        public byte[] Fichero { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Client.Services
+{
+    public interface ICuestionarioService
+    {
+    }
+}
