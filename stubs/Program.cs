@@ -82,8 +82,8 @@ accion.MapPost("/Estado", (Guid id, int accionId, [Microsoft.AspNetCore.Mvc.From
 });
 accion.MapGet("/Tipo", (Guid id, int accionId) => BuscarAccion(id, accionId)?.TipoAccion);
 accion.MapGet("/DocumentoFirma", (Guid id, int accionId) => Pdf.Documento(Buscar(id), BuscarAccion(id, accionId), false));
-accion.MapPost("/Firma", (Guid id, int accionId, HttpRequest r) => $"{r.Scheme}://{r.Host}/firma/{id}/{accionId}");
-accion.MapPost("/Cumplimentar", (Guid id, int accionId, HttpRequest r) => $"{r.Scheme}://{r.Host}/cuestionario/{id}/{accionId}");
+accion.MapPost("/Firma", (Guid id, int accionId, HttpRequest r) => Results.Json($"{r.Scheme}://{r.Host}/firma/{id}/{accionId}"));
+accion.MapPost("/Cumplimentar", (Guid id, int accionId, HttpRequest r) => Results.Json($"{r.Scheme}://{r.Host}/cuestionario/{id}/{accionId}"));
 accion.MapPost("/GenerarDocumento", (Guid id, int accionId) =>
 {
     if (BuscarAccion(id, accionId) is not { } a || !Tiene(a, 4))

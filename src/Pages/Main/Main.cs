@@ -383,7 +383,7 @@ namespace Client.Pages.Main
 
             __builder.CloseElement();
 
-            if (Acciones != null && !ProcesoFinalizado())
+            if (Proceso != null && Acciones != null && !ProcesoFinalizado())
             {
                 __builder.OpenElement(72, "div");
                 __builder.OpenElement(73, "p");
