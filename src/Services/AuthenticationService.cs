@@ -49,7 +49,7 @@ namespace Client.Services
         public async Task<AuthenticateResponseDTO> LoginAsync(AuthenticateRequestDTO model, string id)
 
         {
-            AuthenticateResponseDTO AuthResponse = await _httpService.Post<AuthenticateResponseDTO>(_httpClient,
+            AuthResponse = await _httpService.Post<AuthenticateResponseDTO>(_httpClient,
                                                                                                             _prefijo + "/api/v1/proceso/" + id + "/authenticate", model);
             // Only a granted response stores the token. A refused one leaves storage unchanged and
             // is returned so the caller can show its Descripcion.
