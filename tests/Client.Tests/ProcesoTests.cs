@@ -42,20 +42,26 @@ namespace Client.Tests
             JSInterop.SetupModule("./js/OpenFile.js").SetupVoid("saveAsFile", _ => true).SetVoidResult();
 
             var main = Abrir($"index/{Id}").FindComponent<MainPage>();
-            Esperar(() =>
-            {
-                try
-                {
-                    main.Render();
-                    return main.Instance.Proceso != null && main.Instance.Acciones != null;
-                }
-                catch (KeyNotFoundException)
-                {
-                    return false;
-                }
-            });
+            RenderizarHasta(main, () => main.Instance.Proceso != null && main.Instance.Acciones != null);
             return main;
         }
+
+        /// <summary>
+        /// Renders Main again until the condition holds; a render that meets Main's maps while its
+        /// loader is still filling them is tried again.
+        /// </summary>
+        private static void RenderizarHasta(IRenderedComponent<MainPage> main, Func<bool> condicion) => Esperar(() =>
+        {
+            try
+            {
+                main.Render();
+                return condicion();
+            }
+            catch (KeyNotFoundException)
+            {
+                return false;
+            }
+        });
 
         private static void Pulsar(IRenderedComponent<MainPage> main, string documento) =>
             main.FindAll("div.row").Last(f => f.TextContent.Contains(documento)).QuerySelector("button").Click();
@@ -144,6 +150,18 @@ namespace Client.Tests
             Esperar(() => Servidor.Peticiones.Contains($"POST {Api}/Accion/4/GenerarDocumento"));
             Esperar(() => Visitadas.Count() == (generado ? 2 : 1));
             Assert.Equal(generado, Visitadas.Contains($"Contenedor/Firma/{Id}/4"));
+        }
+
+        [Fact]
+        public void SinElProceso_LasAccionesSeMuestranSinLaFecha()
+        {
+            ConToken(Id);
+            Servidor.Respuestas["GET " + Api + "/Acciones"] = new[] { Accion(1, Descargar, false) };
+
+            var main = Abrir($"index/{Id}").FindComponent<MainPage>();
+
+            RenderizarHasta(main, () => main.FindAll("button").Count == 1);
+            Assert.DoesNotContain("Recuerda que tienes hasta", main.Markup);
         }
 
         [Fact]
