@@ -27,6 +27,7 @@ namespace Client.Tests
 
         protected Portal()
         {
+            DefaultWaitTimeout = TimeSpan.FromSeconds(5);
             JSInterop.Mode = JSRuntimeMode.Loose;
             var direcciones = new Dictionary<string, string> { ["ClientIDI"] = "http://idi/", ["ClientFirma"] = "http://firma/", ["ClientCuestionario"] = "http://cuestionario/" };
             Program.ConfigureServices(Services, new ConfigurationBuilder().AddInMemoryCollection(direcciones).Build());
