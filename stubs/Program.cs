@@ -59,6 +59,9 @@ app.MapPost("/api/v1/proceso/{id:guid}/authenticate", (Guid id, Credenciales cre
     return new { concedido = true, descripcion = "Acceso concedido", jwtToken = Token(id) };
 });
 
+// The process whose token the request carries, checked once, or null.
+Proceso ProcesoDelToken(HttpRequest request) => IdDelToken(request) is { } id ? Buscar(id) : null;
+
 // The process endpoints answer 401 unless the token is for that process.
 var api = app.MapGroup("/api/v1/Proceso/{id:guid}").AddEndpointFilter(async (context, next) =>
     IdDelToken(context.HttpContext.Request) == Guid.Parse((string)context.HttpContext.Request.RouteValues["id"])
@@ -94,14 +97,14 @@ accion.MapPost("/GenerarDocumento", (Guid id, int accionId) =>
 
 app.MapGet("/api/v1/Documento/{documentoId}", (string documentoId, HttpRequest r) =>
 {
-    var proceso = procesos.FirstOrDefault(p => p.Id == IdDelToken(r));
+    var proceso = ProcesoDelToken(r);
     var a = proceso?.Acciones.FirstOrDefault(x => x.DocumentosAccion.Any(d => d.DocumentoId == documentoId));
     return a is null ? Results.Unauthorized() : Results.Ok(new { fichero = Pdf.Documento(proceso, a, false) });
 });
 
 app.MapGet("/api/v1/Firma/{negocioId}/Documento", (string negocioId, HttpRequest r) =>
 {
-    var proceso = procesos.FirstOrDefault(p => p.Id == IdDelToken(r));
+    var proceso = ProcesoDelToken(r);
     var a = proceso?.Acciones.FirstOrDefault(x => x.NegocioId == negocioId);
     if (a is null)
         return Results.Unauthorized();
