@@ -80,6 +80,14 @@ namespace Client.Tests
             Assert.Contains($"POST {Api}/Estado 1", Servidor.Peticiones);
         }
 
+        [Fact]
+        public void VerProceso_ObligatoriaSinDocumentoTodaviaSeListaConSuTitulo()
+        {
+            var main = AbrirProceso(new { id = 1, titulo = "Acción 1", orden = 1, tipoAccion = Firmar, documentosAccion = new object[0], estadosAccion = new[] { new { maestra_EstadosAccionesId = Pendiente } } });
+
+            Assert.Equal("Acción 1  ", main.Find("li").TextContent);
+        }
+
         [Theory]
         [InlineData("index", true)]
         [InlineData("main", false)]

@@ -26,7 +26,7 @@ namespace Client.Pages.Main
     [Authorize]
     [Route("/main/{id:guid}")]
     [Route("/index/{id:guid}")]
-    public class Main : ComponentBase
+    public class Main : ComponentBase, IAsyncDisposable
     {
         /// <summary>
         /// Prepended to button text and shown in place of content while Proceso or Acciones are
@@ -225,10 +225,9 @@ namespace Client.Pages.Main
                                 __builder.OpenElement(30, "p");
                                 __builder.AddContent(31, item.Titulo);
                                 __builder.AddContent(32, "  ");
-                                // Uses the last attached document, so a listed mandatory action
-                                // needs at least one document here, unlike NombreDocumento, which
-                                // tolerates an empty list.
-                                __builder.AddContent(33, Path.GetFileNameWithoutExtension(item.DocumentosAccion.Last().Nombre));
+                                // Same name as the row's, so an action with no document yet
+                                // shows only its title.
+                                __builder.AddContent(33, NombreDocumento(item));
                                 __builder.CloseElement();
                                 __builder.CloseElement();
                             }
@@ -336,7 +335,7 @@ namespace Client.Pages.Main
                             }
                             else
                             {
-                                AgregarColumnaBoton(__builder, 62, accion, EstiloPendiente, "Descargar");
+                                AgregarColumnaBoton(__builder, 62, accion, EstiloCompletado, "Descargar");
                             }
 
                             __builder.CloseElement();
@@ -367,7 +366,7 @@ namespace Client.Pages.Main
                             }
                             else
                             {
-                                AgregarColumnaBoton(__builder, 70, accion, EstiloPendiente, "Descargar");
+                                AgregarColumnaBoton(__builder, 70, accion, EstiloCompletado, "Descargar");
                             }
 
                             __builder.CloseElement();
@@ -559,18 +558,19 @@ namespace Client.Pages.Main
             try
             {
 
-                // Shows the spinner on this button until the switch ends. It is cleared only on
-                // the normal path; when an exception reaches the catch, the flag stays true.
+                // Shows the spinner on this button until the switch ends or an exception reaches
+                // the catch.
                 this.loading[accion.Id] = true;
 
                 switch (MaestraAcciones.From(accion.TipoAccion).Name)
                 {
 
                     case nameof(MaestraAcciones.Descargar):
-                        // The JS module is imported on each download and kept in the field.
+                        // The JS module is imported on the first download and kept in the field
+                        // until the page is disposed.
                         // saveAsFile receives a random GUID file name, so saved files never carry
                         // the document's own name.
-                        module = await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
+                        module ??= await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
 
                         var docD = await DocumentService!.GetDocumento(accion.DocumentosAccion.Last().DocumentoId);
 
@@ -601,7 +601,7 @@ namespace Client.Pages.Main
                         }
                         else if (accion.EstadosAccion.Any(x => x.Maestra_EstadosAccionesId == MaestraEstadosAcciones.Firmado.Id))
                         {
-                            module = await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
+                            module ??= await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
 
                             var doc = await FirmaService!.GetDocumentoFirmaAsync(accion.NegocioId);
                             await module.InvokeVoidAsync("saveAsFile", $"{Guid.NewGuid()}.pdf", doc);
@@ -629,7 +629,7 @@ namespace Client.Pages.Main
                         }
                         else if (accion.EstadosAccion.Any(x => x.Maestra_EstadosAccionesId == MaestraEstadosAcciones.Cumplimentado.Id))
                         {
-                            module = await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
+                            module ??= await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
 
                             var doc = await DocumentService!.GetDocumento(accion.DocumentosAccion.Last().DocumentoId);
 
@@ -692,7 +692,7 @@ namespace Client.Pages.Main
 
                                 // Filled in, generated and signed: the signed document is
                                 // downloaded by NegocioId.
-                                module = await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
+                                module ??= await JS.InvokeAsync<IJSObjectReference>("import", "./js/OpenFile.js");
                                 byte[] documentoFirma = await FirmaService!.GetDocumentoFirmaAsync(accion.NegocioId);
                                 await module.InvokeVoidAsync("saveAsFile", $"{Guid.NewGuid()}.pdf", documentoFirma);
 
@@ -715,7 +715,19 @@ namespace Client.Pages.Main
             }
             catch (Exception ex)
             {
+                this.loading[accion.Id] = false;
                 Error!.ProcessError(ex);
+            }
+        }
+
+        /// <summary>
+        /// Releases the JS module imported for downloads, if any, when the page is left.
+        /// </summary>
+        public async ValueTask DisposeAsync()
+        {
+            if (module != null)
+            {
+                await module.DisposeAsync();
             }
         }
 
