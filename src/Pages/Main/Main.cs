@@ -152,15 +152,15 @@ namespace Client.Pages.Main
         /// restarts numbering at 0 inside it, so a new call site needs a sequence number not used
         /// elsewhere in this method.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "container h-100");
-            __builder.AddMarkupContent(2, "<div class=\"row mb-3 align-items-center h-100\"><div class=\"col-3 themed-grid-col\"><img class=\"img-fluid\" src=\"https://www.portal.example/img/imagotipo_color.jpg\"></div><div class=\"col-9 themed-grid-col\" style=\"text-align:right; color:#0097cb; text-transform:uppercase;\"><strong>Portal de documentación y firma digital</strong></div></div>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "container h-100");
+            builder.AddMarkupContent(2, "<div class=\"row mb-3 align-items-center h-100\"><div class=\"col-3 themed-grid-col\"><img class=\"img-fluid\" src=\"https://www.portal.example/img/imagotipo_color.jpg\"></div><div class=\"col-9 themed-grid-col\" style=\"text-align:right; color:#0097cb; text-transform:uppercase;\"><strong>Portal de documentación y firma digital</strong></div></div>");
 
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "row mb-3 principal");
-            __builder.AddAttribute(5, "style", "background:#0097cb; color:#ffffff; padding:10px; background-image: url(https://www.portal.example/img/fondo_menu_azul.svg); background-repeat: no-repeat; background-size: cover; background-position: 75% top;");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "row mb-3 principal");
+            builder.AddAttribute(5, "style", "background:#0097cb; color:#ffffff; padding:10px; background-image: url(https://www.portal.example/img/fondo_menu_azul.svg); background-repeat: no-repeat; background-size: cover; background-position: 75% top;");
 
             if (Proceso != null && Acciones != null)
             {
@@ -168,25 +168,25 @@ namespace Client.Pages.Main
                 // Acciones have loaded.
                 if (ProcesoFinalizado())
                 {
-                    __builder.AddMarkupContent(6, "<div class=\"col-md-6 themed-grid-col\"><strong>Proceso completado</strong></div>");
+                    builder.AddMarkupContent(6, "<div class=\"col-md-6 themed-grid-col\"><strong>Proceso completado</strong></div>");
                 }
                 else
                 {
-                    __builder.AddMarkupContent(7, "<div class=\"col-md-6 themed-grid-col\"><strong>Inicio proceso</strong></div>");
+                    builder.AddMarkupContent(7, "<div class=\"col-md-6 themed-grid-col\"><strong>Inicio proceso</strong></div>");
                 }
             }
 
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
 
-            __builder.OpenElement(8, "div");
-            __builder.AddAttribute(9, "class", "container");
-            __builder.OpenElement(10, "div");
-            __builder.AddAttribute(11, "class", "row mb-3 caja");
-            __builder.AddAttribute(12, "style", "background: #dce8ea; padding: 100px; ");
-            __builder.AddMarkupContent(13, "<div class=\"col-md-3 themed-grid-col\" style=\"text-align:center; margin-bottom:40px\"><img class=\"img-fluid\" width=\"100\" src=\"https://www.portal.example/img/icono_firma.png\"></div>");
-            __builder.OpenElement(14, "div");
-            __builder.AddAttribute(15, "class", "col-md-9 themed-grid-col");
+            builder.OpenElement(8, "div");
+            builder.AddAttribute(9, "class", "container");
+            builder.OpenElement(10, "div");
+            builder.AddAttribute(11, "class", "row mb-3 caja");
+            builder.AddAttribute(12, "style", "background: #dce8ea; padding: 100px; ");
+            builder.AddMarkupContent(13, "<div class=\"col-md-3 themed-grid-col\" style=\"text-align:center; margin-bottom:40px\"><img class=\"img-fluid\" width=\"100\" src=\"https://www.portal.example/img/icono_firma.png\"></div>");
+            builder.OpenElement(14, "div");
+            builder.AddAttribute(15, "class", "col-md-9 themed-grid-col");
 
             if (Proceso != null)
             {
@@ -194,26 +194,26 @@ namespace Client.Pages.Main
                 {
                     if (ProcesoFinalizado())
                     {
-                        __builder.OpenElement(16, "div");
-                        __builder.AddMarkupContent(17, "Enhorabuena, ");
-                        __builder.AddContent(18, NombreCompleto);
-                        __builder.AddMarkupContent(19, ".<br><br>Te confirmamos que tu proceso se ha realizado correctamente.<br>En unos minutos recibirás un correo electrónico con una copia de tus documentos. <br>También puedes descargártelo aquí mismo hasta el ");
+                        builder.OpenElement(16, "div");
+                        builder.AddMarkupContent(17, "Enhorabuena, ");
+                        builder.AddContent(18, NombreCompleto);
+                        builder.AddMarkupContent(19, ".<br><br>Te confirmamos que tu proceso se ha realizado correctamente.<br>En unos minutos recibirás un correo electrónico con una copia de tus documentos. <br>También puedes descargártelo aquí mismo hasta el ");
                         // The "U" format prints the full date and time converted to universal
                         // time, not the local time.
-                        __builder.AddContent(20, Proceso.FechaCaducidad.ToString("U"));
-                        __builder.AddMarkupContent(21, ".");
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(22, "<br>");
+                        builder.AddContent(20, Proceso.FechaCaducidad.ToString("U"));
+                        builder.AddMarkupContent(21, ".");
+                        builder.CloseElement();
+                        builder.AddMarkupContent(22, "<br>");
                     }
                     else
                     {
-                        __builder.OpenElement(23, "div");
-                        __builder.OpenElement(24, "p");
-                        __builder.AddMarkupContent(25, "Bienvenido/a, ");
-                        __builder.AddContent(26, NombreCompleto);
-                        __builder.AddMarkupContent(27, ".<br><br>Para poder terminar tu proceso debes:<br>");
-                        __builder.CloseElement();
-                        __builder.OpenElement(28, "ul");
+                        builder.OpenElement(23, "div");
+                        builder.OpenElement(24, "p");
+                        builder.AddMarkupContent(25, "Bienvenido/a, ");
+                        builder.AddContent(26, NombreCompleto);
+                        builder.AddMarkupContent(27, ".<br><br>Para poder terminar tu proceso debes:<br>");
+                        builder.CloseElement();
+                        builder.OpenElement(28, "ul");
 
                         foreach (var item in Acciones)
                         {
@@ -221,30 +221,30 @@ namespace Client.Pages.Main
                             // to-do list.
                             if (!item.EsOpcional && !IsAccionFinalizada(item))
                             {
-                                __builder.OpenElement(29, "li");
-                                __builder.OpenElement(30, "p");
-                                __builder.AddContent(31, item.Titulo);
-                                __builder.AddContent(32, "  ");
+                                builder.OpenElement(29, "li");
+                                builder.OpenElement(30, "p");
+                                builder.AddContent(31, item.Titulo);
+                                builder.AddContent(32, "  ");
                                 // Same name as the row's, so an action with no document yet
                                 // shows only its title.
-                                __builder.AddContent(33, NombreDocumento(item));
-                                __builder.CloseElement();
-                                __builder.CloseElement();
+                                builder.AddContent(33, NombreDocumento(item));
+                                builder.CloseElement();
+                                builder.CloseElement();
                             }
                         }
 
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
             }
             else
             {
-                __builder.AddMarkupContent(34, Spinner);
+                builder.AddMarkupContent(34, Spinner);
             }
 
-            __builder.OpenElement(35, "div");
-            __builder.AddAttribute(36, "class", "container");
+            builder.OpenElement(35, "div");
+            builder.AddAttribute(36, "class", "container");
 
             if (Acciones != null)
             {
@@ -257,12 +257,12 @@ namespace Client.Pages.Main
                     {
                         case nameof(MaestraAcciones.Descargar):
 
-                            __builder.OpenElement(37, "div");
-                            __builder.AddAttribute(38, "class", "row mb-3 caja");
-                            __builder.AddAttribute(39, "style", EstiloFila);
-                            AgregarColumnaNombre(__builder, 40, accion);
-                            __builder.OpenElement(41, "div");
-                            __builder.AddAttribute(42, "class", "col-md-6 themed-grid-col");
+                            builder.OpenElement(37, "div");
+                            builder.AddAttribute(38, "class", "row mb-3 caja");
+                            builder.AddAttribute(39, "style", EstiloFila);
+                            AgregarColumnaNombre(builder, 40, accion);
+                            builder.OpenElement(41, "div");
+                            builder.AddAttribute(42, "class", "col-md-6 themed-grid-col");
 
                             // Red only while the server still says Pendiente and the customer has
                             // not downloaded it in this session. UltimoEstadoCliente is set
@@ -270,15 +270,15 @@ namespace Client.Pages.Main
                             // reloading.
                             if (accion.EstadosAccion.Last().Maestra_EstadosAccionesId == MaestraEstadosAcciones.Pendiente.Id && accion.UltimoEstadoCliente != MaestraEstadosAcciones.Descargado.Id)
                             {
-                                AgregarBotonAccion(__builder, 43, accion, EstiloPendiente, "Descargar");
+                                AgregarBotonAccion(builder, 43, accion, EstiloPendiente, "Descargar");
                             }
                             else
                             {
-                                AgregarBotonAccion(__builder, 44, accion, EstiloCompletado, "Descargar");
+                                AgregarBotonAccion(builder, 44, accion, EstiloCompletado, "Descargar");
                             }
 
-                            __builder.CloseElement();
-                            __builder.CloseElement();
+                            builder.CloseElement();
+                            builder.CloseElement();
 
                             break;
 
@@ -286,90 +286,90 @@ namespace Client.Pages.Main
 
                             if (accion.EstadosAccion.Last().Maestra_EstadosAccionesId == MaestraEstadosAcciones.Pendiente.Id)
                             {
-                                __builder.OpenElement(45, "div");
-                                __builder.AddAttribute(46, "class", "row mb-3");
-                                __builder.AddAttribute(47, "style", EstiloFila);
-                                AgregarColumnaNombre(__builder, 48, accion);
-                                AgregarColumnaBoton(__builder, 49, accion, EstiloPendiente, "Firmar");
-                                __builder.CloseElement();
+                                builder.OpenElement(45, "div");
+                                builder.AddAttribute(46, "class", "row mb-3");
+                                builder.AddAttribute(47, "style", EstiloFila);
+                                AgregarColumnaNombre(builder, 48, accion);
+                                AgregarColumnaBoton(builder, 49, accion, EstiloPendiente, "Firmar");
+                                builder.CloseElement();
                             }
                             else
                             {
-                                __builder.OpenElement(50, "div");
-                                __builder.AddAttribute(51, "class", "row mb-3");
-                                __builder.AddAttribute(52, "style", EstiloFila);
-                                AgregarColumnaNombre(__builder, 53, accion);
+                                builder.OpenElement(50, "div");
+                                builder.AddAttribute(51, "class", "row mb-3");
+                                builder.AddAttribute(52, "style", EstiloFila);
+                                AgregarColumnaNombre(builder, 53, accion);
 
                                 // The state is past Pendiente but no Firmado state exists yet, so
                                 // signing is still offered.
                                 if (!IsAccionFinalizada(accion))
                                 {
-                                    AgregarColumnaBoton(__builder, 54, accion, "background: #e33d21;border: none", "Firmar");
+                                    AgregarColumnaBoton(builder, 54, accion, "background: #e33d21;border: none", "Firmar");
                                 }
                                 else
                                 {
                                     // Once signed, the same row offers the signed document for
                                     // download.
-                                    AgregarColumnaBoton(__builder, 55, accion, EstiloCompletado, "Descargar");
+                                    AgregarColumnaBoton(builder, 55, accion, EstiloCompletado, "Descargar");
                                 }
 
-                                __builder.CloseElement();
+                                builder.CloseElement();
                             }
 
                             break;
 
                         case nameof(MaestraAcciones.Cumplimentar):
 
-                            __builder.OpenElement(56, "div");
-                            __builder.AddAttribute(57, "class", "row mb-3");
-                            __builder.AddAttribute(58, "style", EstiloFila);
-                            AgregarColumnaNombre(__builder, 59, accion);
+                            builder.OpenElement(56, "div");
+                            builder.AddAttribute(57, "class", "row mb-3");
+                            builder.AddAttribute(58, "style", EstiloFila);
+                            AgregarColumnaNombre(builder, 59, accion);
 
                             if (accion.EstadosAccion.Last().Maestra_EstadosAccionesId == MaestraEstadosAcciones.Pendiente.Id)
                             {
-                                AgregarColumnaBoton(__builder, 60, accion, EstiloPendiente, "Cumplimentar");
+                                AgregarColumnaBoton(builder, 60, accion, EstiloPendiente, "Cumplimentar");
                             }
                             else if (!IsAccionFinalizada(accion))
                             {
-                                AgregarColumnaBoton(__builder, 61, accion, EstiloPendiente, "Cumplimentar");
+                                AgregarColumnaBoton(builder, 61, accion, EstiloPendiente, "Cumplimentar");
                             }
                             else
                             {
-                                AgregarColumnaBoton(__builder, 62, accion, EstiloCompletado, "Descargar");
+                                AgregarColumnaBoton(builder, 62, accion, EstiloCompletado, "Descargar");
                             }
 
-                            __builder.CloseElement();
+                            builder.CloseElement();
 
                             break;
 
                         case nameof(MaestraAcciones.CumplimentarYFirmar):
 
-                            __builder.OpenElement(63, "div");
-                            __builder.AddAttribute(64, "class", "row mb-3");
-                            __builder.AddAttribute(65, "style", EstiloFila);
-                            AgregarColumnaNombre(__builder, 66, accion);
+                            builder.OpenElement(63, "div");
+                            builder.AddAttribute(64, "class", "row mb-3");
+                            builder.AddAttribute(65, "style", EstiloFila);
+                            AgregarColumnaNombre(builder, 66, accion);
 
                             // The order of checks follows the flow: fill in first, then sign, then
                             // download once both Cumplimentado and Firmado exist.
                             if (!accion.EstadosAccion.Any(x => x.Maestra_EstadosAccionesId == MaestraEstadosAcciones.Cumplimentado.Id))
                             {
-                                AgregarColumnaBoton(__builder, 67, accion, EstiloPendiente, "Cumplimentar");
+                                AgregarColumnaBoton(builder, 67, accion, EstiloPendiente, "Cumplimentar");
                             }
                             else if (accion.EstadosAccion.Any(x => x.Maestra_EstadosAccionesId == MaestraEstadosAcciones.Cumplimentado.Id)
                                 && !accion.EstadosAccion.Any(x => x.Maestra_EstadosAccionesId == MaestraEstadosAcciones.Firmado.Id))
                             {
-                                AgregarColumnaBoton(__builder, 68, accion, EstiloPendiente, "Firmar");
+                                AgregarColumnaBoton(builder, 68, accion, EstiloPendiente, "Firmar");
                             }
                             else if (!IsAccionFinalizada(accion))
                             {
-                                AgregarColumnaBoton(__builder, 69, accion, EstiloPendiente, "Firmar");
+                                AgregarColumnaBoton(builder, 69, accion, EstiloPendiente, "Firmar");
                             }
                             else
                             {
-                                AgregarColumnaBoton(__builder, 70, accion, EstiloCompletado, "Descargar");
+                                AgregarColumnaBoton(builder, 70, accion, EstiloCompletado, "Descargar");
                             }
 
-                            __builder.CloseElement();
+                            builder.CloseElement();
 
                             break;
                     }
@@ -377,26 +377,26 @@ namespace Client.Pages.Main
             }
             else
             {
-                __builder.AddMarkupContent(71, Spinner);
+                builder.AddMarkupContent(71, Spinner);
             }
 
-            __builder.CloseElement();
+            builder.CloseElement();
 
             if (Proceso != null && Acciones != null && !ProcesoFinalizado())
             {
-                __builder.OpenElement(72, "div");
-                __builder.OpenElement(73, "p");
-                __builder.AddAttribute(74, "style", "margin-top:40px;");
-                __builder.AddMarkupContent(75, "Para el proceso de firma serás redirigido a <em><strong>Signaturit</strong></em>, un entorno con seguridad jurídica Online. <br>Recuerda que tienes hasta el ");
-                __builder.AddContent(76, Proceso!.FechaCaducidad.ToString("U"));
-                __builder.AddContent(77, " para realizar el proceso.");
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(72, "div");
+                builder.OpenElement(73, "p");
+                builder.AddAttribute(74, "style", "margin-top:40px;");
+                builder.AddMarkupContent(75, "Para el proceso de firma serás redirigido a <em><strong>Signaturit</strong></em>, un entorno con seguridad jurídica Online. <br>Recuerda que tienes hasta el ");
+                builder.AddContent(76, Proceso!.FechaCaducidad.ToString("U"));
+                builder.AddContent(77, " para realizar el proceso.");
+                builder.CloseElement();
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
 
         /// <summary>
