@@ -304,7 +304,7 @@ namespace Client.Pages.Main
                                 // signing is still offered.
                                 if (!IsAccionFinalizada(accion))
                                 {
-                                    AgregarColumnaBoton(builder, 54, accion, "background: #e33d21;border: none", "Firmar");
+                                    AgregarColumnaBoton(builder, 54, accion, EstiloPendiente, "Firmar");
                                 }
                                 else
                                 {
